@@ -258,7 +258,7 @@ public class WaitingForPlayerActionState : BattleStateBase {
 	}
 
 	private void OnEscapeTap() {
-		_escape = PromptPopup.Create( 20f, Localization.GetMessage( "Popups.EscapeBattlePrompt" ) );
+		_escape = PromptPopup.Create( 20f, PPTech.Localization.GetMessage( "Popups.EscapeBattlePrompt" ) );
 		_escape.gameObject.SetActive( true );
 	}
 

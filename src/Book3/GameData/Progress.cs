@@ -1,0 +1,9 @@
+namespace Book3.GameData
+{
+	public class Progress : Braveland.GameData.Progress
+	{
+		public Progress()
+		{
+		}
+	}
+}
