@@ -96,6 +96,7 @@ public class PPTouchManager : AutoSingletonBehaviour<PPTouchManager>
 
 	private void Update()
 	{
+		TouchLayerArea.areas.RemoveAll(a => !a);
 		Drop(groundLayer);
 		foreach (var area in TouchLayerArea.areas)
 			Drop(area.Layer);
@@ -170,7 +171,6 @@ public class TouchLayerArea : MonoBehaviour
 
 	private void OnEnable()
 	{
-		areas.RemoveAll(a => !a);
 		areas.Add(this);
 	}
 
