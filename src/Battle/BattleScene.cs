@@ -146,7 +146,7 @@ namespace RalteNex {
 		/// <summary>
 		/// Free tiles reached in fewer steps than the stack's action points are Move, in exactly as
 		/// many MoveLast, and MoveActivate where something can be activated; a tile that can't be
-		/// stood on but can be activated from one step nearer is Activate.
+		/// stood on but can be activated, next to the stack or to a Move tile, is Activate.
 		/// </summary>
 		private void FillMap() {
 			int points = currentStack.GetActionPoints();
@@ -163,7 +163,7 @@ namespace RalteNex {
 						map[ x, y ].type = tile.canActivate ? BattleTileType.MoveActivate : cell.value < points ? BattleTileType.Move : BattleTileType.MoveLast;
 					} else if( tile.canActivate && !tile.isHidden ) {
 						int distance = Distance( reach, currentStack.tile.index, tile.index, out step );
-						if( distance >= 0 && distance <= points ) {
+						if( distance == 1 || ( distance > 1 && distance <= points ) ) {
 							map[ x, y ].type = BattleTileType.Activate;
 						}
 					}

@@ -29,13 +29,13 @@ public abstract class TestBase
     }
 
     /// <summary>
-    /// Presses at one point and lets go at another, a frame each.
+    /// Presses and holds at one point for two frames, then moves and lets go at another.
     /// </summary>
     protected static void Drag(Vector2 from, Vector2 to)
     {
         Input.mousePosition = from;
         Input.SetMouseButton(0, true);
-        Step();
+        Step(2);
         Input.mousePosition = to;
         Step();
         Input.SetMouseButton(0, false);
