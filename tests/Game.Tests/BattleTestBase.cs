@@ -111,8 +111,12 @@ public abstract class BattleTestBase : TestBase
         Tap(At(x, y));
     }
 
+    /// <summary>
+    /// A button made before the touch manager sees the tap a frame later.
+    /// </summary>
     protected void TapButton(Component button)
     {
         Tap(button.transform.position);
+        Step();
     }
 }
