@@ -208,7 +208,7 @@ namespace UnityEngine
 
 	/// <summary>
 	/// A null yield or an AsyncOperation resumes in the next frame after Update; a Coroutine
-	/// resumes its waiter as soon as it ends.
+	/// resumes its waiter as soon as it ends. It ends when its behaviour is destroyed or disabled.
 	/// </summary>
 	public sealed class Coroutine : YieldInstruction
 	{
@@ -219,14 +219,14 @@ namespace UnityEngine
 		internal int frame;
 		internal Coroutine waiter;
 
+		private bool ownerLive
+		{
+			get { return owner && owner.enabled && owner.gameObject.activeInHierarchy; }
+		}
+
 		internal void MoveNext()
 		{
-			if (!owner || !owner.gameObject.activeInHierarchy)
-			{
-				Stop();
-				return;
-			}
-			if (!routine.MoveNext())
+			if (!ownerLive || !routine.MoveNext())
 			{
 				Stop();
 				return;
@@ -244,7 +244,7 @@ namespace UnityEngine
 
 		internal void Tick()
 		{
-			if (!owner || !owner.gameObject.activeInHierarchy)
+			if (!ownerLive)
 				Stop();
 			else if (!done && !(routine.Current is Coroutine) && frame < Engine.frame)
 				MoveNext();

@@ -1,4 +1,3 @@
-using System;
 using RalteNex;
 using UnityEngine;
 
@@ -38,15 +37,6 @@ public abstract class BattleTestBase : TestBase
         scene.waitButton = Button<BattleButton>("Wait", 400f, -300f);
         scene.defenseButton = Button<BattleButton>("Defense", 500f, -300f);
         scene.rageButton = Button<BattleButton>("Rage", 600f, -300f);
-    }
-
-    protected static T Build<T>(GameObject go, Action<T> set) where T : Component
-    {
-        go.SetActive(false);
-        var component = go.AddComponent<T>();
-        set(component);
-        go.SetActive(true);
-        return component;
     }
 
     protected static T Button<T>(string name, float x, float y) where T : Component

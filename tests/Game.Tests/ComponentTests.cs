@@ -3,15 +3,6 @@ using Xunit;
 
 public class ComponentTests : TestBase
 {
-    private static T Add<T>(GameObject go, System.Action<T> set) where T : Component
-    {
-        go.SetActive(false);
-        var component = go.AddComponent<T>();
-        set(component);
-        go.SetActive(true);
-        return component;
-    }
-
     private static void AssertNear(Vector3 expected, Vector3 actual)
     {
         Assert.Equal(expected.x, actual.x, 3);
@@ -26,14 +17,14 @@ public class ComponentTests : TestBase
     {
         var go = new GameObject("Pulses");
         var controller = go.AddComponent<PPOpacityController>();
-        Add<OpacityPulse>(go, p => { p.opaque = controller; p.startValue = 0.2f; p.stopValue = 1f; p.period = 1f; });
+        Build<OpacityPulse>(go, p => { p.opaque = controller; p.startValue = 0.2f; p.stopValue = 1f; p.period = 1f; });
         var moved = new GameObject("Moved").transform;
-        var position = Add<PositionPulse>(new GameObject("Position"), p => { p.target = moved; p.offset = new Vector3(10f, 0f, 0f); p.period = 1f; });
+        var position = Build<PositionPulse>(new GameObject("Position"), p => { p.target = moved; p.offset = new Vector3(10f, 0f, 0f); p.period = 1f; });
         position.origin = new Vector3(5f, 0f, 0f);
         var turned = new GameObject("Turned").transform;
-        Add<RotationPulse>(new GameObject("Rotation"), p => { p.target = turned; p.angleFrom = 350f; p.angleTo = 10f; p.period = 1f; });
+        Build<RotationPulse>(new GameObject("Rotation"), p => { p.target = turned; p.angleFrom = 350f; p.angleTo = 10f; p.period = 1f; });
         var scaled = new GameObject("Scaled").transform;
-        Add<ScalePulse>(new GameObject("Scale"), p => { p.target = scaled; p.targetScale = new Vector3(3f, 3f, 3f); p.period = 1f; });
+        Build<ScalePulse>(new GameObject("Scale"), p => { p.target = scaled; p.targetScale = new Vector3(3f, 3f, 3f); p.period = 1f; });
 
         Step(1, 0.5f);
         Assert.Equal(0.6f, controller.opacity, 3);
@@ -53,12 +44,12 @@ public class ComponentTests : TestBase
         var go = new GameObject("Paused");
         var controller = go.AddComponent<PPOpacityController>();
         var moved = new GameObject("Moved").transform;
-        Add<PositionPulse>(go, p => { p.target = moved; p.offset = new Vector3(10f, 0f, 0f); p.period = 1f; p.opacityController = controller; });
+        Build<PositionPulse>(go, p => { p.target = moved; p.offset = new Vector3(10f, 0f, 0f); p.period = 1f; p.opacityController = controller; });
         var renderer = go.AddComponent<Renderer>();
-        var scroll = Add<ScrollTexture>(go, s => s.OpacityController = controller);
+        var scroll = Build<ScrollTexture>(go, s => s.OpacityController = controller);
         var invertedObject = new GameObject("Inverted");
         invertedObject.AddComponent<Renderer>();
-        var inverted = Add<ScrollTexture>(invertedObject, s => { s.OpacityController = controller; s.Invert = true; });
+        var inverted = Build<ScrollTexture>(invertedObject, s => { s.OpacityController = controller; s.Invert = true; });
         Step(2, 0.25f);
         Assert.Equal(2.5f, moved.localPosition.x, 3);
         Assert.False(inverted.enabled);
@@ -80,8 +71,8 @@ public class ComponentTests : TestBase
     [Fact]
     public void SpinsTurnAtTheirSpeedAndScrollWraps()
     {
-        var z = Add<Rotation>(new GameObject("Z"), r => r.speed = 90f);
-        var y = Add<RotationY>(new GameObject("Y"), r => r.speed = 90f);
+        var z = Build<Rotation>(new GameObject("Z"), r => r.speed = 90f);
+        var y = Build<RotationY>(new GameObject("Y"), r => r.speed = 90f);
         var go = new GameObject("Scroll");
         var renderer = go.AddComponent<Renderer>();
         go.AddComponent<ScrollTexture>().Speed = 0.4f;

@@ -22,6 +22,18 @@ public abstract class TestBase
         Braveland.GameData.Save.Reload();
     }
 
+    /// <summary>
+    /// Adds the component to an inactive object, sets it, then activates the object.
+    /// </summary>
+    protected static T Build<T>(GameObject go, Action<T> set) where T : Component
+    {
+        go.SetActive(false);
+        var component = go.AddComponent<T>();
+        set(component);
+        go.SetActive(true);
+        return component;
+    }
+
     protected static void Step(int frames = 1, float deltaTime = 1f / 60f)
     {
         for (var i = 0; i < frames; i++)
