@@ -133,28 +133,13 @@ namespace RalteNex {
 		}
 
 		/// <summary>
-		/// Steps to the nearest free tile next to the target.
+		/// Steps to the nearest free tile next to the target: the step tile of the way to it.
 		/// </summary>
 		public override int GetDistanceToAct( FieldTile tile, out FieldTile moveTile ) {
-			moveTile = null;
-			int best = int.MaxValue;
-			for( int dir = 0; dir < 6; ++dir ) {
-				FieldTile next = scene.field.GetTileAtIndex( tile.index + Utilities.Directions[ dir ] );
-				if( next == owner.tile ) {
-					moveTile = next;
-					return 0;
-				}
-				if( !next || next.creature || next.isObstacle || next.isHidden ) {
-					continue;
-				}
-				IntVector2 step;
-				int distance = scene.GetDistance( owner.tile.index, next.index, out step, false );
-				if( distance > 0 && distance < best ) {
-					best = distance;
-					moveTile = next;
-				}
-			}
-			return best;
+			IntVector2 moveIndex;
+			int distance = scene.GetDistance( owner.tile.index, tile.index, out moveIndex, false );
+			moveTile = distance < 0 ? null : scene.field.GetTileAtIndex( moveIndex );
+			return distance < 0 ? int.MaxValue : distance - 1;
 		}
 	}
 

@@ -123,7 +123,7 @@ namespace UnityEngine
 				c.awoken = true;
 				Send(c, "Awake");
 			}
-			var live = active && b.enabled && !c.destroyed;
+			var live = active && b.enabled;
 			if (live != c.live)
 			{
 				c.live = live;
