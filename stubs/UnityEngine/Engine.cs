@@ -178,7 +178,7 @@ namespace UnityEngine
 		{
 			foreach (var go in objects.ToArray())
 			{
-				if (go.transform.parent == null && !go.kept)
+				if (go.transform.parent == null && !go.kept && !go.isAsset)
 					DestroyTree(go);
 			}
 		}

@@ -104,10 +104,23 @@ namespace UnityEngine
 
 		public T AddComponent<T>() where T : Component
 		{
-			var c = (T)Activator.CreateInstance(typeof(T), true);
-			Attach(c);
-			Engine.Refresh(c);
-			return c;
+			return (T)AddComponent(typeof(T));
+		}
+
+		/// <summary>
+		/// Adds first each component that the type requires and the object lacks.
+		/// </summary>
+		private Component AddComponent(Type type)
+		{
+			foreach (RequireComponent require in type.GetCustomAttributes(typeof(RequireComponent), true))
+			{
+				if (!components.Exists(c => require.type.IsInstanceOfType(c) && !c.destroyed))
+					AddComponent(require.type);
+			}
+			var added = (Component)Activator.CreateInstance(type, true);
+			Attach(added);
+			Engine.Refresh(added);
+			return added;
 		}
 
 		internal void Attach(Component c)

@@ -38,7 +38,7 @@ namespace UnityEngine
 
 		/// <summary>
 		/// Scenes are not in the source: loading one destroys every root object not kept by
-		/// DontDestroyOnLoad, and records the level.
+		/// DontDestroyOnLoad, except registered assets, and records the level.
 		/// </summary>
 		public static void LoadLevel(int index)
 		{
@@ -250,8 +250,11 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
 	public sealed class RequireComponent : Attribute
 	{
+		internal readonly Type type;
+
 		public RequireComponent(Type requiredComponent)
 		{
+			type = requiredComponent;
 		}
 	}
 

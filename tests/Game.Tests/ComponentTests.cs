@@ -90,10 +90,10 @@ public class ComponentTests : TestBase
         var go = new GameObject("Bounce");
         var controller = go.AddComponent<PPOpacityController>();
         controller.opacity = 0f;
-        var animation = go.AddComponent<Animation>();
-        var sprite = go.AddComponent<PPSprite>();
-        sprite.opacityController = controller;
         var bounce = go.AddComponent<SpriteBounce>();
+        var animation = go.GetComponent<Animation>();
+        var sprite = go.GetComponent<PPSprite>();
+        sprite.opacityController = controller;
         Step();
         Assert.False(animation.isPlaying);
 

@@ -40,7 +40,7 @@ public class LoaderTests : TestBase
     [Fact]
     public void LoadingFadesInLoadsThenHidesAndGoes()
     {
-        Program.RegisterLoaderPrefabs();
+        Assert.Equal(0, Program.Main(new[] { folder }));
         Screen.SetResolution(1920, 1080, false);
         Loader.LoadLevel("Battle");
         var loader = Loaded();
