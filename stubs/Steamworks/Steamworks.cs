@@ -14,11 +14,12 @@ namespace Steamworks
 	/// </summary>
 	public static class SteamHost
 	{
-		public static bool running = true;
-		public static bool loggedOn = true;
-		public static string language = "english";
+		public static bool running;
+		public static bool loggedOn;
+		public static bool restartRequired;
+		public static string language;
 		public static uint appId;
-		public static string cloudFolder = Path.Combine(Path.GetTempPath(), "steam-cloud");
+		public static string cloudFolder;
 		public static List<string> achievements = new List<string>();
 		public static Dictionary<string, float> achievementPercent = new Dictionary<string, float>();
 		public static HashSet<string> achieved = new HashSet<string>();
@@ -30,11 +31,19 @@ namespace Steamworks
 		internal static List<Action> pending = new List<Action>();
 		internal static List<object> registered = new List<object>();
 
+		static SteamHost()
+		{
+			Reset();
+		}
+
 		public static void Reset()
 		{
 			running = true;
 			loggedOn = true;
+			restartRequired = false;
 			language = "english";
+			appId = 0;
+			cloudFolder = Path.Combine(Path.GetTempPath(), "steam-cloud");
 			achievements.Clear();
 			achievementPercent.Clear();
 			achieved.Clear();
@@ -125,11 +134,11 @@ namespace Steamworks
 	public static class SteamAPI
 	{
 		/// <summary>
-		/// The game was started through the client.
+		/// True when the game was started outside the client: SteamHost.restartRequired.
 		/// </summary>
 		public static bool RestartAppIfNecessary(AppId_t unOwnAppID)
 		{
-			return false;
+			return SteamHost.restartRequired;
 		}
 
 		public static bool Init()
@@ -209,13 +218,15 @@ namespace Steamworks
 
 		public static bool StoreStats()
 		{
+			if (!SteamHost.initialized)
+				return false;
 			SteamHost.storeCount++;
-			return SteamHost.initialized;
+			return true;
 		}
 
 		public static bool SetAchievement(string pchName)
 		{
-			if (!SteamHost.achievements.Contains(pchName))
+			if (!SteamHost.initialized || !SteamHost.achievements.Contains(pchName))
 				return false;
 			SteamHost.achieved.Add(pchName);
 			return true;
@@ -264,7 +275,8 @@ namespace Steamworks
 	}
 
 	/// <summary>
-	/// Files of the cloud folder, SteamHost.cloudFolder.
+	/// Files of the cloud folder, SteamHost.cloudFolder. With no client initialised, every call
+	/// fails.
 	/// </summary>
 	public static class SteamRemoteStorage
 	{
@@ -275,7 +287,7 @@ namespace Steamworks
 
 		public static bool FileExists(string pchFile)
 		{
-			return File.Exists(PathOf(pchFile));
+			return SteamHost.initialized && File.Exists(PathOf(pchFile));
 		}
 
 		public static bool FileDelete(string pchFile)
@@ -288,6 +300,8 @@ namespace Steamworks
 
 		public static bool FileWrite(string pchFile, byte[] pvData, int cubData)
 		{
+			if (!SteamHost.initialized)
+				return false;
 			Directory.CreateDirectory(SteamHost.cloudFolder);
 			using (var stream = File.Create(PathOf(pchFile)))
 				stream.Write(pvData, 0, cubData);

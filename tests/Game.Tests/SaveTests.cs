@@ -12,9 +12,18 @@ public class SaveTests : TestBase
         return Path.Combine(SteamHost.cloudFolder, name);
     }
 
+    public SaveTests()
+    {
+        NewRun();
+    }
+
+    /// <summary>
+    /// Starts the client before the save system, as the game does.
+    /// </summary>
     private static void NewRun()
     {
         Engine.Reset();
+        _ = SteamManager.current;
         Save.Reload();
     }
 
@@ -80,7 +89,7 @@ public class SaveTests : TestBase
     }
 
     [Fact]
-    public void LocalSaveIsUploadedOnceAndADeletedCloudFileStaysDeleted()
+    public void LocalSaveIsUploadedOnceWithTheClientAndADeletedCloudFileStaysDeleted()
     {
         Save.Current.Player.Level = 4;
         Save.Current.Store();
@@ -88,6 +97,14 @@ public class SaveTests : TestBase
         File.Move(Cloud("0-Save2.dat"), Path.Combine(folder, "0-Save2.dat"));
         File.Delete(Path.Combine(folder, "PlayerPrefs.json"));
 
+        SteamHost.running = false;
+        NewRun();
+        Save.Current.Player.Level = 6;
+        Save.Current.Store();
+        Step();
+        Assert.False(File.Exists(Cloud("0-Save2.dat")));
+
+        SteamHost.running = true;
         NewRun();
         Assert.Equal(4, Save.Current.Player.Level);
         Assert.True(File.Exists(Cloud("0-Save2.dat")));

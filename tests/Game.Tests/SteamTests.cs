@@ -50,6 +50,15 @@ public class SteamTests : TestBase
     }
 
     [Fact]
+    public void StartedOutsideTheClientQuitsForARestartWithoutInit()
+    {
+        SteamHost.restartRequired = true;
+        Assert.False(SteamManager.current.isAvailable);
+        Assert.True(Engine.quitRequested);
+        Assert.False(SteamUser.BLoggedOn());
+    }
+
+    [Fact]
     public void AchievementsReportedBeforeStatsAreSentWhenTheyArriveAndStoredOncePerFrame()
     {
         SteamHost.achievements.AddRange(new[] { "First", "Second", "Third" });
