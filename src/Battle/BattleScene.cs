@@ -117,6 +117,8 @@ namespace RalteNex {
 			currentAction = stack.creature.GetDefaultAction();
 			specialButton.action = stack.creature.specialAction;
 			specialButton.isSelected = false;
+			waitButton.IsEnabled = !stack.isWaiting;
+			rageButton.IsEnabled = currentPlayer != null && currentPlayer.spells.Count > 0;
 			state.NewCreature();
 
 			while( true ) {

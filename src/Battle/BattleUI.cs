@@ -46,8 +46,8 @@ namespace RalteNex {
 	}
 
 	/// <summary>
-	/// A side of the battle, with its rage spells and the panel that offers them: a tap on a
-	/// spell's button chooses it, the close button closes the panel.
+	/// A side of the battle, with its rage spells and the panel that offers them: a tap on an
+	/// available spell's button chooses it, the close button closes the panel.
 	/// </summary>
 	public class BattlePlayer : MonoBehaviour {
 		public List<Spell> spells = new List<Spell>();
@@ -61,7 +61,7 @@ namespace RalteNex {
 				Spell spell = spells[ i ];
 				spell.player = this;
 				spellButtons[ i ].onTap += button => {
-					if( _state != null ) {
+					if( _state != null && spell.IsAvailable() ) {
 						Close().OnPlayerSpellSelect( spell );
 					}
 				};

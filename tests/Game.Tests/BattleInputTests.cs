@@ -35,6 +35,7 @@ public class BattleInputTests : BattleTestBase
         Key(KeyCode.Space);
         AssertChoice(enemy, BattleScenePlayerAction.Defend);
         Key(KeyCode.W);
+        TapButton(scene.waitButton);
         Assert.Same(enemy, scene.lastStack);
         TapButton(scene.defenseButton);
         AssertChoice(stack, BattleScenePlayerAction.Defend);
@@ -98,7 +99,7 @@ public class BattleInputTests : BattleTestBase
     public void RageSpellsAreChosenFromThePanel()
     {
         Setup();
-        AddSpell(left, false);
+        var heal = AddSpell(left, false);
         var bolt = AddSpell(left, true);
         Begin();
         Key(KeyCode.M);
@@ -112,10 +113,17 @@ public class BattleInputTests : BattleTestBase
         TapButton(scene.rageButton);
         TapButton(left.closeButton);
         Key(KeyCode.M);
+        heal.available = false;
+        TapButton(left.spellButtons[0]);
+        Assert.Null(scene.lastStack);
+        heal.available = true;
         TapButton(left.spellButtons[0]);
         AssertChoice(stack, BattleScenePlayerAction.Action);
         Assert.Null(scene.lastTarget);
-        Assert.Same(enemy, scene.currentStack);
+
+        Key(KeyCode.M);
+        Key(KeyCode.W);
+        AssertChoice(enemy, BattleScenePlayerAction.Wait);
     }
 
     [Fact]
