@@ -120,6 +120,7 @@ public class BattleInputTests : BattleTestBase
         TapButton(left.spellButtons[0]);
         AssertChoice(stack, BattleScenePlayerAction.Action);
         Assert.Null(scene.lastTarget);
+        Assert.Same(enemy, scene.currentStack);
 
         Key(KeyCode.M);
         Key(KeyCode.W);

@@ -14,7 +14,7 @@ public class SaveTests : TestBase
 
     public SaveTests()
     {
-        NewRun();
+        _ = SteamManager.current;
     }
 
     /// <summary>
