@@ -406,7 +406,7 @@ public class WaitingForPlayerActionState : BattleStateBase {
 	/// </summary>
 	private bool ProcessTouch() {
 		if( touch != null ) {
-			if( touch.State == PPTouchState.Started ) {
+			if( touch.State == PPTouchState.Started || touch.State == PPTouchState.Lost ) {
 				if( touchedTile == null || touchedTile.isHidden ) {
 					_showBarsByTap = false;
 					RefreshBars();

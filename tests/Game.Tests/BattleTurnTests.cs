@@ -143,7 +143,7 @@ public class BattleTurnTests : BattleTestBase
     }
 
     [Fact]
-    public void TapOffTheFieldOrOnAHiddenTileShowsTheBarsWhileHeld()
+    public void TapOffTheFieldOrOnAHiddenTileShowsTheBarsWhileHeldAndACancelledTouchHidesThem()
     {
         Tile(6, 0).isHidden = true;
         Setup();
@@ -157,6 +157,14 @@ public class BattleTurnTests : BattleTestBase
             Step();
             Assert.False(scene.barsShown);
         }
-        Assert.Same(stack, scene.currentStack);
+        Input.SetMouseButton(0, true);
+        Step(2);
+        Input.SetMouseButton(0, false);
+        Engine.Pause(true);
+        Step();
+        Engine.Pause(false);
+        Assert.False(scene.barsShown);
+        TapTile(1, 1);
+        Assert.Same(Tile(1, 1), stack.tile);
     }
 }
