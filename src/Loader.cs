@@ -205,14 +205,13 @@ public class Loader : MonoBehaviour
 			}
 		}
 		
-		// Fades out over 0.4 s; the content starts at 0.3 of the way through, then it is clamped
-		// to 0.
+		// Fades out over 0.4 s; the content fades over the first 0.3 s, then it is clamped to 0.
 		var time = 0.4f;
 		while (time > 0f)
 		{
 			background.opacity = time / 0.4f;
 			if (time > 0.1f)
-				opacityController.opacity = (time - 0.1f) / 0.4f;
+				opacityController.opacity = (time - 0.1f) / 0.3f;
 			yield return null;
 			time -= Time.deltaTime;
 		}
