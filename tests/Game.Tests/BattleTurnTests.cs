@@ -157,6 +157,7 @@ public class BattleTurnTests : BattleTestBase
             Step();
             Assert.False(scene.barsShown);
         }
+        Assert.Same(stack, scene.currentStack);
         Input.SetMouseButton(0, true);
         Step(2);
         Input.SetMouseButton(0, false);
