@@ -256,8 +256,7 @@ namespace Braveland.GameData
 			var bytes = JsonToBytes(data);
 			// The encrypted bytes are decoded again before upload, so output that does not
 			// round-trip never replaces the cloud file.
-			var src = BytesToJson(bytes);
-			if (src == null)
+			if (BytesToJson(bytes) == null)
 				return;
 			
 			if (Steamworks.SteamRemoteStorage.FileWrite(fileName, bytes, bytes.Length))
@@ -268,7 +267,7 @@ namespace Braveland.GameData
 		{
 			if (des != null)
 			{
-				((IDisposable)des).Dispose();
+				des.Dispose();
 				des = null;
 			}
 		}
