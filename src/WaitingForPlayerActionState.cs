@@ -96,8 +96,8 @@ public class WaitingForPlayerActionState : BattleStateBase {
 				// While a rage wait or an info alert is open, all input is ignored. The alert
 				// stays live until the popup object is destroyed, because of Unity's
 				// object-to-bool conversion.
-				if( _waitForRage || (bool)_info ) {
-				} else if( (bool)_escape ) {
+				if( _waitForRage || _info ) {
+				} else if( _escape ) {
 					if( _escape.currentEvent == "yes" ) {
 						scene.playerAction = BattleScenePlayerAction.Exit;
 						_finish = true;
@@ -185,7 +185,7 @@ public class WaitingForPlayerActionState : BattleStateBase {
 
 	public void OnPlayerSpellSelect( Spell spell ) {
 		scene.currentAction = spell;
-		if( (bool)spell && !spell.RequiresTargeting() ) {
+		if( spell && !spell.RequiresTargeting() ) {
 			scene.playerAction = BattleScenePlayerAction.Action;
 			scene.targetTile = null;
 		} else {
@@ -307,7 +307,7 @@ public class WaitingForPlayerActionState : BattleStateBase {
 			hoverTile.border = FieldTileBorder.Hover;
 			CreatureStack hoveredCreature = hoverTile.creature;
 			if( hoveredCreature ) {
-				CreatureDamageIndicator ind = hoveredCreature.indication.damageIndicator;;
+				CreatureDamageIndicator ind = hoveredCreature.indication.damageIndicator;
 				if( ind.isRequired ) {
 					if( !ind.isSet ) {
 						SetDamageHint( hoverTile );
