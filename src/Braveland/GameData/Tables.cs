@@ -1,7 +1,5 @@
 using UnityEngine;
 
-using GameItems = Braveland.GameData;
-
 namespace Braveland.GameData
 {
 	public struct DifficultyInfo
@@ -132,7 +130,7 @@ namespace Braveland.GameData
 			new AttributeInfo { Id = "Wisdom", Icon = "icon_wisdom" },
 		};
 		
-		public static int GetMinBattleGold(GameItems.Player player)
+		public static int GetMinBattleGold(Player player)
 		{
 			return player.Level * MinBattleGoldPerLevel;
 		}
