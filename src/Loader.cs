@@ -82,7 +82,7 @@ public class Loader : MonoBehaviour
 		// Orthographic size is half the screen height, halved again on retina, so scene units stay
 		// in pixel scale.
 		var newSize = 0.5f * Screen.height;
-		if (AutoSingletonBehaviour<PPGraphicsCore>.current.isRetina)
+		if (PPGraphicsCore.current.isRetina)
 			newSize *= 0.5f;
 		if (image != null && !Mathf.Approximately(camera.orthographicSize, newSize))
 		{

@@ -21,7 +21,7 @@ public class SteamAchievementsManager : GlobalSingletonBehaviour<SteamAchievemen
 
     protected override void DoAwake()
     {
-        if (GlobalSingletonBehaviour<SteamManager>.current.isAvailable)
+        if (SteamManager.current.isAvailable)
         {
             _gameId = new CGameID(SteamUtils.GetAppID());
         }
@@ -30,7 +30,7 @@ public class SteamAchievementsManager : GlobalSingletonBehaviour<SteamAchievemen
     IEnumerator Start()
     {
         // Without Steam, initialization completes at once so waiters are not blocked.
-        if (!GlobalSingletonBehaviour<SteamManager>.current.isAvailable)
+        if (!SteamManager.current.isAvailable)
         {
             isInitialized = true;
             if (onInitialized != null)
@@ -88,7 +88,7 @@ public class SteamAchievementsManager : GlobalSingletonBehaviour<SteamAchievemen
             _leaderboards[leaderboard] = data = new LeaderboardData(leaderboard);
             if (_leaderboardsActivated)
             {
-                var available = GlobalSingletonBehaviour<SteamManager>.current.isAvailable && SteamUser.BLoggedOn();
+                var available = SteamManager.current.isAvailable && SteamUser.BLoggedOn();
                 data.Activate(available);
             }
         }
@@ -137,7 +137,7 @@ public class SteamAchievementsManager : GlobalSingletonBehaviour<SteamAchievemen
         {
             return false;
         }
-        if (!GlobalSingletonBehaviour<SteamManager>.current.isAvailable || !SteamUser.BLoggedOn())
+        if (!SteamManager.current.isAvailable || !SteamUser.BLoggedOn())
         {
             return false;
         }
@@ -179,7 +179,7 @@ public class SteamAchievementsManager : GlobalSingletonBehaviour<SteamAchievemen
             onInitialized = null;
         }
 
-        if (GlobalSingletonBehaviour<SteamManager>.current.isAvailable && data.m_eResult == EResult.k_EResultOK)
+        if (SteamManager.current.isAvailable && data.m_eResult == EResult.k_EResultOK)
         {
             if (_achievementReports != null)
             {
@@ -219,7 +219,7 @@ public class SteamAchievementsManager : GlobalSingletonBehaviour<SteamAchievemen
         {
             return;
         }
-        var available = GlobalSingletonBehaviour<SteamManager>.current.isAvailable && SteamUser.BLoggedOn();
+        var available = SteamManager.current.isAvailable && SteamUser.BLoggedOn();
         foreach (var pair in _leaderboards)
         {
             pair.Value.Activate(available);
@@ -230,7 +230,7 @@ public class SteamAchievementsManager : GlobalSingletonBehaviour<SteamAchievemen
 
     public bool isInitialized { get; private set; }
 
-    public bool isAvailable {get { return GlobalSingletonBehaviour<SteamManager>.current.isAvailable; }}
+    public bool isAvailable {get { return SteamManager.current.isAvailable; }}
 
     /// <summary>
     /// One-shot listener for a single achievements request; it passes null to the game callback
@@ -257,7 +257,7 @@ public class SteamAchievementsManager : GlobalSingletonBehaviour<SteamAchievemen
             }
 
             SteamAchievementData[] achievements = null;
-            if (GlobalSingletonBehaviour<SteamManager>.current.isAvailable && data.m_eResult == EResult.k_EResultOK)
+            if (SteamManager.current.isAvailable && data.m_eResult == EResult.k_EResultOK)
             {
                 achievements = new SteamAchievementData[SteamUserStats.GetNumAchievements()];
                 for (uint i = 0; i < achievements.Length; ++i)
